@@ -97,6 +97,7 @@ namespace UnityEngine
     public class MonoBehaviour : Component { }
     public class CapsuleCollider : Component { }
     public class MeshRenderer : Component { }
+    public class MeshFilter : Component { }
     public class SkinnedMeshRenderer : Component { }
 
     public class Animator : Component

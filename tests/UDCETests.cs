@@ -119,7 +119,7 @@ public class UDCETests : IDisposable
     }
 
     [Fact]
-    public void BuildStripsRootOnlyComponentsOffTheRootAndKeepsBonesAndRenderers()
+    public void BuildStripsRootOnlyComponentsOffTheRootAndKeepsBonesRenderersAndMeshFilters()
     {
         var character = Model(humanAvatar: true);
         character.gameObject.AddComponent<MeshRenderer>();
@@ -127,6 +127,7 @@ public class UDCETests : IDisposable
         hair.AddComponent<UploadCharacter>();
         hair.AddComponent<SkinnedMeshRenderer>();
         hair.AddComponent<MeshRenderer>();
+        hair.AddComponent<MeshFilter>();
         ClickBuildObject(character);
 
         Assert.Equal(new[]
@@ -134,7 +135,7 @@ public class UDCETests : IDisposable
             "Hero: Transform, CapsuleCollider, Animator, UploadCharacter, MeshRenderer",
             "  Hips: Transform, PhysicsBone",
             "    Tail: Transform",
-            "  Hair: Transform, PhysicsBone, SkinnedMeshRenderer, MeshRenderer",
+            "  Hair: Transform, PhysicsBone, SkinnedMeshRenderer, MeshRenderer, MeshFilter",
         }, File.ReadAllLines("Assets/Output/Hero.prefab"));
     }
 

@@ -63,14 +63,14 @@ namespace UDCE
             bool errorSecurity5 = false;
 
             // Removes every component that is not in the allowed set. Only the root may keep its
-            // CapsuleCollider, UploadCharacter and Animator; PhysicsBone and renderers stay
-            // anywhere. This edits the scene object itself, not a copy.
+            // CapsuleCollider, UploadCharacter and Animator; PhysicsBone, renderers and mesh
+            // filters stay anywhere. This edits the scene object itself, not a copy.
             foreach (var comp in ((UploadCharacter)target).transform.GetComponentsInChildren(typeof(Component)))
             {
                 if (comp.GetType() != typeof(Transform)
                 && (comp.GetType() != typeof(CapsuleCollider) || comp.transform != ((UploadCharacter)target).transform)
                 && (comp.GetType() != typeof(UploadCharacter) || comp.transform != ((UploadCharacter)target).transform)
-                && (comp.GetType() != typeof(PhysicsBone) && comp.GetType() != typeof(MeshRenderer) && comp.GetType() != typeof(SkinnedMeshRenderer))
+                && (comp.GetType() != typeof(PhysicsBone) && comp.GetType() != typeof(MeshRenderer) && comp.GetType() != typeof(MeshFilter) && comp.GetType() != typeof(SkinnedMeshRenderer))
                 && (comp.GetType() != typeof(Animator) || comp.transform != ((UploadCharacter)target).transform))
                     DestroyImmediate(comp);
             }
