@@ -66,6 +66,7 @@ public class AnimationUpload : EditorWindow
         var go = new GameObject();
         go.AddComponent<Animator>().runtimeAnimatorController = myAnimator;
         PrefabUtility.ReplacePrefab(go, myPrefab, ReplacePrefabOptions.ConnectToPrefab);
+        DestroyImmediate(go);
         // The refresh must come before GetAtPath, or the importer for a newly created file can be
         // null.
         AssetDatabase.Refresh();
