@@ -11,7 +11,7 @@ public class AnimationUpload : EditorWindow
     /// One name per clip of the assigned controller, kept in clip order and written to the config
     /// in that order.
     /// </summary>
-    private List<string> prefabs_Static = new List<string>();
+    private List<string> clipNames = new List<string>();
     private string assetName;
     private RuntimeAnimatorController myAnimator;
 
@@ -37,13 +37,13 @@ public class AnimationUpload : EditorWindow
             // The list is trimmed or padded to the clip count on every repaint, so names typed for
             // removed clips are lost and new slots start as "Rename me!".
             int max = myAnimator.animationClips.Length;
-            while (max < prefabs_Static.Count)
-                prefabs_Static.RemoveAt(prefabs_Static.Count - 1);
-            while (max > prefabs_Static.Count)
-                prefabs_Static.Add("Rename me!");
-            for (int i = 0; i < prefabs_Static.Count; i++)
+            while (max < clipNames.Count)
+                clipNames.RemoveAt(clipNames.Count - 1);
+            while (max > clipNames.Count)
+                clipNames.Add("Rename me!");
+            for (int i = 0; i < clipNames.Count; i++)
             {
-                prefabs_Static[i] = EditorGUILayout.TextField(prefabs_Static[i]);
+                clipNames[i] = EditorGUILayout.TextField(clipNames[i]);
             }
         }
         if (GUILayout.Button("Build " + myAT.ToString() + " Animations"))
@@ -67,21 +67,20 @@ public class AnimationUpload : EditorWindow
         go.AddComponent<Animator>().runtimeAnimatorController = myAnimator;
         PrefabUtility.ReplacePrefab(go, myPrefab, ReplacePrefabOptions.ConnectToPrefab);
         DestroyImmediate(go);
-        // The refresh must come before GetAtPath, or the importer for a newly created file can be
+        // The refresh must come before GetAtPath, or the myPrefabImporter for a newly created file can be
         // null.
         AssetDatabase.Refresh();
         myPrefabImporter = AssetImporter.GetAtPath("Assets/Output/source.prefab");
         myPrefabImporter.assetBundleName = assetName + ".udceap";
         // The config is written straight to disk, so the AssetDatabase has to be refreshed before
-        // its importer can be given a bundle name.
+        // its myPrefabImporter can be given a bundle name.
         System.IO.File.WriteAllBytes("Assets/Output/config.txt", Serialize());
         AssetDatabase.Refresh();
         myPrefabImporter = AssetImporter.GetAtPath("Assets/Output/config.txt");
         // Prefab and config share one bundle name, so both end up in the same bundle.
         myPrefabImporter.assetBundleName = assetName + ".udceap";
 
-        string str = "Assets/Output/";
-        BuildPipeline.BuildAssetBundles(str, BuildAssetBundleOptions.None, BuildTarget.StandaloneWindows64);
+        BuildPipeline.BuildAssetBundles("Assets/Output/", BuildAssetBundleOptions.None, BuildTarget.StandaloneWindows64);
     }
     private static class StringConverter
     {
@@ -124,10 +123,10 @@ public class AnimationUpload : EditorWindow
     public byte[] Serialize()
     {
         byte[] data = new byte[0];
-        data = data.Concat(System.BitConverter.GetBytes((int)0)).ToArray();
+        data = data.Concat(System.BitConverter.GetBytes(0)).ToArray();
         data = data.Concat(System.BitConverter.GetBytes((int)myAT)).ToArray();
-        data = data.Concat(System.BitConverter.GetBytes(prefabs_Static.Count)).ToArray();
-        foreach (var name in prefabs_Static)
+        data = data.Concat(System.BitConverter.GetBytes(clipNames.Count)).ToArray();
+        foreach (var name in clipNames)
             data = data.Concat(StringConverter.GetBytes(name)).ToArray();
         return data;
     }
