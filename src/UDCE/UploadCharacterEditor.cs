@@ -43,7 +43,6 @@ namespace UDCE
         public override void OnInspectorGUI()
         {
             DrawDefaultInspector();
-            UploadCharacter myMH = (UploadCharacter)target;
 
             if (GUILayout.Button("Build Object"))
             {
@@ -56,11 +55,11 @@ namespace UDCE
         public void BuildObject()
         {
             // These calls throw if the Animator has no avatar assigned.
-            bool errorSecurity1 = ((UploadCharacter)target).GetComponent<Animator>().avatar.isHuman;
-            bool errorSecurity2 = ((UploadCharacter)target).GetComponent<Animator>().isHuman;
-            bool errorSecurity3 = ((UploadCharacter)target).GetComponent<Animator>().avatar.isValid;
-            bool errorSecurity4 = false;
-            bool errorSecurity5 = false;
+            bool avatarHuman = ((UploadCharacter)target).GetComponent<Animator>().avatar.isHuman;
+            bool animatorHuman = ((UploadCharacter)target).GetComponent<Animator>().isHuman;
+            bool avatarValid = ((UploadCharacter)target).GetComponent<Animator>().avatar.isValid;
+            bool configReadable = false;
+            bool prefabReadable = false;
 
             // Removes every component that is not in the allowed set. Only the root may keep its
             // CapsuleCollider, UploadCharacter and Animator; PhysicsBone, renderers and mesh
@@ -108,21 +107,21 @@ namespace UDCE
                 {
                     // Bundle asset names come back as lowercase paths, so a Contains check is used
                     // instead of an exact match.
-                    if (name.Contains(".prefab")) errorSecurity5 = true;
+                    if (name.Contains(".prefab")) prefabReadable = true;
                     Debug.LogError(name);
                 }
 
                 var myLoadedConfig = myLoadedAssetBundle.LoadAsset<TextAsset>("config.txt");
-                if (myLoadedConfig != null) errorSecurity4 = true;
+                if (myLoadedConfig != null) configReadable = true;
 
                 // Passing false unloads the bundle but keeps any assets already loaded from it.
                 myLoadedAssetBundle.Unload(false);
-                EditorUtility.DisplayDialog("Result:", (errorSecurity1 & errorSecurity2 & errorSecurity3 & errorSecurity4 & errorSecurity5) ? "Success!" : "Problems (false = error):\r\n"
-                    + "Avatar human:" + errorSecurity1.ToString() + "\r\n"
-                    + "Avatar valid:" + errorSecurity3.ToString() + "\r\n"
-                    + "Animator human:" + errorSecurity2.ToString() + "\r\n"
-                    + "config file readable:" + errorSecurity4.ToString() + "\r\n"
-                    + "prefab readable:" + errorSecurity5.ToString(), "Ok");
+                EditorUtility.DisplayDialog("Result:", (avatarHuman & animatorHuman & avatarValid & configReadable & prefabReadable) ? "Success!" : "Problems (false = error):\r\n"
+                    + "Avatar human:" + avatarHuman.ToString() + "\r\n"
+                    + "Avatar valid:" + avatarValid.ToString() + "\r\n"
+                    + "Animator human:" + animatorHuman.ToString() + "\r\n"
+                    + "config file readable:" + configReadable.ToString() + "\r\n"
+                    + "prefab readable:" + prefabReadable.ToString(), "Ok");
             }
         }
         /// <summary>
@@ -135,7 +134,7 @@ namespace UDCE
             // Layout: int 0, int CharType, length-prefixed UTF-16 charName, int bone count, then
             // pairs of (transform index, BoneType).
             byte[] data = new byte[0];
-            data = data.Concat(System.BitConverter.GetBytes((int)0)).ToArray();
+            data = data.Concat(System.BitConverter.GetBytes(0)).ToArray();
             data = data.Concat(System.BitConverter.GetBytes((int)_senderUC.myType)).ToArray();
             data = data.Concat(StringConverter.GetBytes(_senderUC.charName)).ToArray();
 
@@ -155,7 +154,7 @@ namespace UDCE
             data = data.Concat(System.BitConverter.GetBytes(bones.Count)).ToArray();
             foreach (var physicsBone in bones)
             {
-                data = data.Concat(System.BitConverter.GetBytes((int)physicsBone.Key)).ToArray();
+                data = data.Concat(System.BitConverter.GetBytes(physicsBone.Key)).ToArray();
                 data = data.Concat(System.BitConverter.GetBytes((int)physicsBone.Value.myType)).ToArray();
             }
             return data;
