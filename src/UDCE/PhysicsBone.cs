@@ -34,8 +34,8 @@ namespace UDCE
             Gizmos.DrawWireSphere(transform.position, 0.12f);
             // The result includes this transform, which is skipped so that only descendants get
             // the smaller 0.1 sphere.
-            Transform[] traSc = this.GetComponentsInChildren<Transform>();
-            foreach (var item in traSc)
+            Transform[] transforms = this.GetComponentsInChildren<Transform>();
+            foreach (var item in transforms)
             {
                 if (item != transform)
                 {
